@@ -74,10 +74,10 @@ namespace ProtobufParser
                                 return ((Dictionary<string, object>)currentNode)[key]; 
                             }
                         }
-                        //If user has movedd forward past iteration 1, this is the parent node and if string, and original exists, the alt does not toggle
+                        //On the last key, when prioritizeString is set and the key has an alternate, return the alternate's raw bytes
                         else if (counter == splitTargetKey.Count() && ((Dictionary<string, object>)currentNode).ContainsKey(key + " (alternate)") && prioritizeString == true)
                         {
-                            return ((Dictionary<string, object>)currentNode).Last();
+                            return ((Dictionary<string, object>)currentNode)[key + " (alternate)"];
                         }
 
                         currentNode = SearchSubDictionary(int.Parse(key), (Dictionary<string, object>)currentNode);  
@@ -196,10 +196,11 @@ namespace ProtobufParser
 
                         break;
 
-                    //64-Bit Type. FixedUint64
+                    //64-Bit and 32-Bit Types. FixedUint64 and FixedUint32, kept as raw bytes
                     case 8:
-                        byte[] bitbyte = new byte[8];
-                        for (int i = 0; i < 8; i++)
+                    case 4:
+                        byte[] bitbyte = new byte[objectType];
+                        for (int i = 0; i < objectType; i++)
                         {
                             bitbyte[i] = protoBufFile[currentPosition];
                             currentPosition += 1;
