@@ -17,8 +17,8 @@ namespace ProtobufParser.Tests
             0x22, 0x02, 0x08, 0x01, 0x22, 0x02, 0x08, 0x02 };
 
         //Field 1 = 34 printable bytes that also read as a message (field 10 with 32 bytes), field 2 = 1
-        private static readonly byte[] PrintableMessage = new byte[] { 0x0a, 34 }
-            .Concat(Encoding.ASCII.GetBytes("R abcdefghijklmnopqrstuvwxyz012345")).Concat(new byte[] { 0x10, 0x01 }).ToArray();
+        private static readonly byte[] PrintableText = Encoding.ASCII.GetBytes("R abcdefghijklmnopqrstuvwxyz012345");
+        private static readonly byte[] PrintableMessage = new byte[] { 0x0a, 34 }.Concat(PrintableText).Concat(new byte[] { 0x10, 0x01 }).ToArray();
 
         private static ProtobufDecoder Decoder(byte[] bytes, bool alts)
         {
@@ -66,7 +66,7 @@ namespace ProtobufParser.Tests
             Dictionary<string, object> tree = Parse(bytes, true);
 
             Assert.IsType<Dictionary<string, object>>(tree["1"]);
-            Assert.Equal(PrintableMessage.Skip(2).Take(34).ToArray(), tree["1 (alternate)"]);
+            Assert.Equal(PrintableText, tree["1 (alternate)"]);
             Assert.Equal(2.5, ((Dictionary<string, object>)tree["3"])["1 (alternate)"]);
             Assert.False(Parse(bytes, false).ContainsKey("1 (alternate)"));
         }
@@ -87,7 +87,7 @@ namespace ProtobufParser.Tests
         {
             ProtobufDecoder decoder = Decoder(PrintableMessage, true);
 
-            Assert.Equal(PrintableMessage.Skip(2).Take(34).ToArray(), decoder.FindKey("1", true));
+            Assert.Equal(PrintableText, decoder.FindKey("1", true));
             Assert.IsType<Dictionary<string, object>>(decoder.FindKey("1", false));
         }
 
