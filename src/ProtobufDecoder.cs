@@ -42,7 +42,8 @@ namespace ProtobufParser
                 protoBufFile = fileBytes;
             }
 
-            HandleBytes();
+            if (protoBufFile.Length != 0)
+                HandleBytes();
         }
 
         public object ReturnEntireDictionary()
@@ -148,8 +149,7 @@ namespace ProtobufParser
                             currentPosition += 1;
                         } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
-                        if (!protoDictionary.ContainsKey(tagAndType[0].ToString()))
-                            protoDictionary.Add(tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
+                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
                         break;
 
                     //Handle Data
@@ -205,7 +205,7 @@ namespace ProtobufParser
                             bitbyte[i] = protoBufFile[currentPosition];
                             currentPosition += 1;
                         }
-                        protoDictionary.Add(tagAndType[0].ToString(), bitbyte);
+                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), bitbyte);
                         break;
 
                     //Shouldn't be this type
@@ -248,11 +248,16 @@ namespace ProtobufParser
             if (firstKeyByte.Substring(0, 1) == "1")
             {
                 string tagBitsString = firstKeyByte.Substring(1,4);
-                //Need to add second byte 
+                //Need to add second byte, and a third when the second has its continuation bit set
                 string secondByte = Convert.ToString(passedBytes[1], 2).PadLeft(8, '0');
-                string tempBitsString = secondByte + tagBitsString;
-                tagInt = Convert.ToInt32(tempBitsString, 2);
+                string tempBitsString = secondByte.Substring(1) + tagBitsString;
                 arrayMoveCount = 2;
+                if (secondByte.Substring(0, 1) == "1")
+                {
+                    tempBitsString = Convert.ToString(passedBytes[2], 2).PadLeft(8, '0').Substring(1) + tempBitsString;
+                    arrayMoveCount = 3;
+                }
+                tagInt = Convert.ToInt32(tempBitsString, 2);
             }
             else
             {
@@ -364,7 +369,7 @@ namespace ProtobufParser
                                 currentPosition += 1;
                             } while (Convert.ToString(passedBytes[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
-                            testDictionary.Add(tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
+                            AddFieldValue(testDictionary, tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
                             break;
 
                         //Handle Data
@@ -446,9 +451,9 @@ namespace ProtobufParser
                             var Int64 = BitConverter.ToUInt64(fourBytes, 0);
                             var FloatDouble = BitConverter.ToDouble(fourBytes, 0);
 
-                            testDictionary.Add(tagAndType[0].ToString(), Int64);
+                            AddFieldValue(testDictionary, tagAndType[0].ToString(), Int64);
                             if (showAlternates)
-                                testDictionary.Add(tagAndType[0].ToString() + " (alternate)", FloatDouble);
+                                AddFieldValue(testDictionary, tagAndType[0].ToString() + " (alternate)", FloatDouble);
 
                         break;
 
@@ -467,7 +472,7 @@ namespace ProtobufParser
 
                             var Int32 = BitConverter.ToUInt32(eightBytes, 0);
 
-                            testDictionary.Add(tagAndType[0].ToString(), Int32);                                           
+                            AddFieldValue(testDictionary, tagAndType[0].ToString(), Int32);                                           
 
                             break;
 
@@ -506,6 +511,17 @@ namespace ProtobufParser
             {
             }
             return passedBytes;
+        }
+
+        //A field number seen again becomes a List<object> of its values, as repeated length-delimited fields do
+        private void AddFieldValue(Dictionary<string, object> dictionary, string key, object value)
+        {
+            if (!dictionary.ContainsKey(key))
+                dictionary.Add(key, value);
+            else if (dictionary[key].GetType() == typeof(List<object>))
+                ((List<object>)dictionary[key]).Add(value);
+            else
+                dictionary[key] = new List<object> { dictionary[key], value };
         }
 
         private bool AreAllCharactersViewable(byte[] passedBytes)

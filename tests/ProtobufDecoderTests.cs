@@ -44,6 +44,26 @@ namespace ProtobufParser.Tests
             Assert.Equal(Encoding.ASCII.GetBytes("abc"), tree["3"]);
             List<object> repeated = Assert.IsType<List<object>>(tree["4"]);
             Assert.Equal(2UL, ((Dictionary<string, object>)repeated[1])["1"]);
+            Assert.Empty(Parse(new byte[0], false));
+        }
+
+        [Fact]
+        public void RepeatedScalarFieldsBecomeLists()
+        {
+            //Nested: 1 = [3, 4], 2 = fixed32 [5, 6], 3 = fixed64 doubles [1.5, 2.5]
+            byte[] nested = new byte[] { 0x08, 0x03, 0x08, 0x04, 0x15 }.Concat(BitConverter.GetBytes(5)).Concat(new byte[] { 0x15 }).Concat(BitConverter.GetBytes(6))
+                .Concat(new byte[] { 0x19 }).Concat(BitConverter.GetBytes(1.5)).Concat(new byte[] { 0x19 }).Concat(BitConverter.GetBytes(2.5)).ToArray();
+            //Top level: 1 = [1, 2], 2 = fixed64 [1.5, 2.5], 3 = nested
+            byte[] bytes = new byte[] { 0x08, 0x01, 0x08, 0x02, 0x11 }.Concat(BitConverter.GetBytes(1.5)).Concat(new byte[] { 0x11 }).Concat(BitConverter.GetBytes(2.5))
+                .Concat(new byte[] { 0x1a, (byte)nested.Length }).Concat(nested).ToArray();
+            Dictionary<string, object> tree = Parse(bytes, true);
+
+            Assert.Equal(new List<object> { 1UL, 2UL }, tree["1"]);
+            Assert.Equal(BitConverter.GetBytes(2.5), ((List<object>)tree["2"])[1]);
+            Dictionary<string, object> inner = Assert.IsType<Dictionary<string, object>>(tree["3"]);
+            Assert.Equal(new List<object> { 3UL, 4UL }, inner["1"]);
+            Assert.Equal(new List<object> { 5U, 6U }, inner["2"]);
+            Assert.Equal(new List<object> { 1.5, 2.5 }, inner["3 (alternate)"]);
         }
 
         [Fact]
