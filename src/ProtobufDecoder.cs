@@ -84,7 +84,7 @@ namespace ProtobufParser
                         currentNode = SearchSubDictionary(int.Parse(key), (Dictionary<string, object>)currentNode);  
                     }
                     else if (currentNode.GetType() == typeof(Dictionary<object, object>))
-                        currentNode = SearchSubDictionary2(key, (Dictionary<object, object>)currentNode);               
+                        currentNode = SearchPlistDictionary(key, (Dictionary<object, object>)currentNode);               
                 }
                 return currentNode;
             }
@@ -103,7 +103,7 @@ namespace ProtobufParser
             return null;
         }
 
-        private object SearchSubDictionary2(string targetKey, Dictionary<object, object> parentNode)
+        private object SearchPlistDictionary(string targetKey, Dictionary<object, object> parentNode)
         {
             if (parentNode.ContainsKey(targetKey))
             {
@@ -140,16 +140,16 @@ namespace ProtobufParser
                     //Uint64
                     case -1:
                         objectType = 0;
-                        List<int> varintBytes1 = new List<int>();
+                        List<int> valueBytes = new List<int>();
 
                         do
                         {
-                            varintBytes1.Add(protoBufFile[currentPosition]);
+                            valueBytes.Add(protoBufFile[currentPosition]);
                             objectType++;
                             currentPosition += 1;
                         } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
-                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
+                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), CalculateVarintValue(valueBytes));
                         break;
 
                     //Handle Data
@@ -199,13 +199,13 @@ namespace ProtobufParser
                     //64-Bit and 32-Bit Types. FixedUint64 and FixedUint32, kept as raw bytes
                     case 8:
                     case 4:
-                        byte[] bitbyte = new byte[objectType];
+                        byte[] fixedBytes = new byte[objectType];
                         for (int i = 0; i < objectType; i++)
                         {
-                            bitbyte[i] = protoBufFile[currentPosition];
+                            fixedBytes[i] = protoBufFile[currentPosition];
                             currentPosition += 1;
                         }
-                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), bitbyte);
+                        AddFieldValue(protoDictionary, tagAndType[0].ToString(), fixedBytes);
                         break;
 
                     //Shouldn't be this type
@@ -215,22 +215,22 @@ namespace ProtobufParser
 
                 if (currentPosition >= protoBufFile.Length)
                 {
-                    Dictionary<string, int> tempDict = new Dictionary<string, int>();
+                    Dictionary<string, int> fieldNumbers = new Dictionary<string, int>();
                     foreach (KeyValuePair<string, object> entry in protoDictionary)
                     {
-                        tempDict.Add(entry.Key, int.Parse(entry.Key.Split(' ').First()));
+                        fieldNumbers.Add(entry.Key, int.Parse(entry.Key.Split(' ').First()));
                     }
 
-                    var sortedDict = from entry in tempDict orderby entry.Value ascending select entry;
+                    var sortedFields = from entry in fieldNumbers orderby entry.Value ascending select entry;
 
-                    Dictionary<string, object> testDict = new Dictionary<string, object>();
+                    Dictionary<string, object> sortedDictionary = new Dictionary<string, object>();
 
-                    foreach (KeyValuePair<string, int> entry in sortedDict)
+                    foreach (KeyValuePair<string, int> entry in sortedFields)
                     {
-                        testDict.Add(entry.Key, protoDictionary[entry.Key]);
+                        sortedDictionary.Add(entry.Key, protoDictionary[entry.Key]);
                     }
 
-                    protoDictionary = testDict;
+                    protoDictionary = sortedDictionary;
 
                     break;
                 }
@@ -240,7 +240,7 @@ namespace ProtobufParser
         private List<int> GetTagAndTypeFromBlock(byte[] passedBytes)
         {
             List<int> returnVals = new List<int>();
-            int returnInt = 0;
+            int wireType = 0;
 
             string firstKeyByte = Convert.ToString(passedBytes[0], 2).PadLeft(8, '0');
             int tagInt = 0;
@@ -264,10 +264,10 @@ namespace ProtobufParser
                 tagInt = Convert.ToInt32(firstKeyByte.Substring(1, 4), 2);
                 arrayMoveCount = 1;
             }
-            returnInt = Convert.ToInt32(firstKeyByte.Substring(5), 2);
+            wireType = Convert.ToInt32(firstKeyByte.Substring(5), 2);
 
             returnVals.Add(tagInt);
-            returnVals.Add(returnInt);
+            returnVals.Add(wireType);
             returnVals.Add(arrayMoveCount);
 
             return returnVals;
@@ -306,7 +306,7 @@ namespace ProtobufParser
                 }
 
                 returnvalue = null;
-                Dictionary<string, object> testDictionary = new Dictionary<string, object>();
+                Dictionary<string, object> fieldDictionary = new Dictionary<string, object>();
 
                 int currentPosition = 0;
                 while (true)
@@ -326,7 +326,7 @@ namespace ProtobufParser
                     int objectType = GetObjectSize(tagAndType[1]);
                     if (objectType == -98 && currentPosition == passedBytes.Length)
                     {
-                        returnVal = testDictionary;
+                        returnVal = fieldDictionary;
                         return returnVal;
                     }
 
@@ -355,7 +355,7 @@ namespace ProtobufParser
                         //Uint64
                         case -1:
                             objectType = 0;
-                            List<int> varintBytes1 = new List<int>();
+                            List<int> valueBytes = new List<int>();
 
                             do
                             {
@@ -364,12 +364,12 @@ namespace ProtobufParser
                                     return passedBytes;
                                 }
 
-                                varintBytes1.Add(passedBytes[currentPosition]);
+                                valueBytes.Add(passedBytes[currentPosition]);
                                 objectType++;
                                 currentPosition += 1;
                             } while (Convert.ToString(passedBytes[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
-                            AddFieldValue(testDictionary, tagAndType[0].ToString(), CalculateVarintValue(varintBytes1));
+                            AddFieldValue(fieldDictionary, tagAndType[0].ToString(), CalculateVarintValue(valueBytes));
                             break;
 
                         //Handle Data
@@ -412,26 +412,26 @@ namespace ProtobufParser
                             else
                                 handledBlock = "";
 
-                            if (testDictionary.ContainsKey(tagAndType[0].ToString()))
+                            if (fieldDictionary.ContainsKey(tagAndType[0].ToString()))
                             {
-                                if (testDictionary[tagAndType[0].ToString()].GetType() == typeof(List<object>))
+                                if (fieldDictionary[tagAndType[0].ToString()].GetType() == typeof(List<object>))
                                 {
-                                    ((List<Object>)testDictionary[tagAndType[0].ToString()]).Add(handledBlock);
+                                    ((List<Object>)fieldDictionary[tagAndType[0].ToString()]).Add(handledBlock);
                                 }
 
                                 else
                                 {
-                                    List<object> temp = new List<object> { testDictionary[tagAndType[0].ToString()], handledBlock };
-                                    testDictionary[tagAndType[0].ToString()] = temp;
+                                    List<object> temp = new List<object> { fieldDictionary[tagAndType[0].ToString()], handledBlock };
+                                    fieldDictionary[tagAndType[0].ToString()] = temp;
                                 }
                             }
                             else
                             {
-                                testDictionary.Add(tagAndType[0].ToString(), handledBlock);
+                                fieldDictionary.Add(tagAndType[0].ToString(), handledBlock);
 
                                 if (showAlternates == true)
                                     if (handledBlock.GetType() != typeof(Byte[]) && nextData.Length != 0 && AreAllCharactersViewable(nextData))
-                                        testDictionary.Add(tagAndType[0].ToString() + " (alternate)", nextData);
+                                        fieldDictionary.Add(tagAndType[0].ToString() + " (alternate)", nextData);
                             }
 
                             break;
@@ -442,18 +442,18 @@ namespace ProtobufParser
                             {
                                 return passedBytes;
                             }
-                            byte[] fourBytes = new byte[8];
+                            byte[] eightBytes = new byte[8];
                             for (int i = 0; i < 8; i++)
                             {
-                                fourBytes[i] = passedBytes[currentPosition];
+                                eightBytes[i] = passedBytes[currentPosition];
                                 currentPosition += 1;
                             }
-                            var Int64 = BitConverter.ToUInt64(fourBytes, 0);
-                            var FloatDouble = BitConverter.ToDouble(fourBytes, 0);
+                            var uint64Value = BitConverter.ToUInt64(eightBytes, 0);
+                            var doubleValue = BitConverter.ToDouble(eightBytes, 0);
 
-                            AddFieldValue(testDictionary, tagAndType[0].ToString(), Int64);
+                            AddFieldValue(fieldDictionary, tagAndType[0].ToString(), uint64Value);
                             if (showAlternates)
-                                AddFieldValue(testDictionary, tagAndType[0].ToString() + " (alternate)", FloatDouble);
+                                AddFieldValue(fieldDictionary, tagAndType[0].ToString() + " (alternate)", doubleValue);
 
                         break;
 
@@ -463,16 +463,16 @@ namespace ProtobufParser
                             {
                                 return passedBytes;
                             }
-                            byte[] eightBytes = new byte[4];
+                            byte[] fourBytes = new byte[4];
                             for (int i = 0; i < 4; i++)
                             {
-                                eightBytes[i] = passedBytes[currentPosition];
+                                fourBytes[i] = passedBytes[currentPosition];
                                 currentPosition += 1;
                             }
 
-                            var Int32 = BitConverter.ToUInt32(eightBytes, 0);
+                            var uint32Value = BitConverter.ToUInt32(fourBytes, 0);
 
-                            AddFieldValue(testDictionary, tagAndType[0].ToString(), Int32);                                           
+                            AddFieldValue(fieldDictionary, tagAndType[0].ToString(), uint32Value);                                           
 
                             break;
 
@@ -486,22 +486,22 @@ namespace ProtobufParser
 
                     if (currentPosition >= passedBytes.Length)
                     {
-                        Dictionary<string, int> tempDict = new Dictionary<string, int>();
-                        foreach (KeyValuePair<string, object> entry in testDictionary)
+                        Dictionary<string, int> fieldNumbers = new Dictionary<string, int>();
+                        foreach (KeyValuePair<string, object> entry in fieldDictionary)
                         {
-                            tempDict.Add(entry.Key, int.Parse(entry.Key.Split(' ').First()));
+                            fieldNumbers.Add(entry.Key, int.Parse(entry.Key.Split(' ').First()));
                         }
 
-                        var sortedDict = from entry in tempDict orderby entry.Value ascending select entry;
+                        var sortedFields = from entry in fieldNumbers orderby entry.Value ascending select entry;
 
-                        Dictionary<string, object> testDict = new Dictionary<string, object>();
+                        Dictionary<string, object> sortedDictionary = new Dictionary<string, object>();
 
-                        foreach (KeyValuePair<string, int> entry in sortedDict)
+                        foreach (KeyValuePair<string, int> entry in sortedFields)
                         {
-                            testDict.Add(entry.Key, testDictionary[entry.Key]);
+                            sortedDictionary.Add(entry.Key, fieldDictionary[entry.Key]);
                         }
 
-                        returnVal = testDict;
+                        returnVal = sortedDictionary;
                         return returnVal;
                     }
                 }
@@ -622,20 +622,20 @@ namespace ProtobufParser
 
         private UInt64 CalculateVarintValue(List<int> varint)
         {
-            List<string> tagBytesStrings = new List<string>();
-            foreach (int thing in varint)
+            List<string> bitGroups = new List<string>();
+            foreach (int varintByte in varint)
             {
-                string tempBitsString = Convert.ToString(thing, 2).PadLeft(8, '0').Substring(1);
-                tagBytesStrings.Add(tempBitsString);
+                string tempBitsString = Convert.ToString(varintByte, 2).PadLeft(8, '0').Substring(1);
+                bitGroups.Add(tempBitsString);
             }
 
-            tagBytesStrings.Reverse();
+            bitGroups.Reverse();
 
             string bitStringToConvert = "";
 
-            foreach (string thing in tagBytesStrings)
+            foreach (string bitGroup in bitGroups)
             {
-                bitStringToConvert += thing;
+                bitStringToConvert += bitGroup;
             }
 
             UInt64 returnValue = Convert.ToUInt64(bitStringToConvert, 2);
