@@ -21,12 +21,6 @@ namespace ProtobufParser
 
         private bool showAlternates = false;
 
-        //Generic parameters
-        private Assembly assembly;
-        private Type type;
-        private object instance;
-        private int tempGlobal = 0;
-
         public void ParseProtobuf(byte[] fileBytes, string filePath, bool alts)
         {
             showAlternates = alts;
@@ -139,13 +133,11 @@ namespace ProtobufParser
                 {
                     //Uint64
                     case -1:
-                        objectType = 0;
                         List<int> valueBytes = new List<int>();
 
                         do
                         {
                             valueBytes.Add(protoBufFile[currentPosition]);
-                            objectType++;
                             currentPosition += 1;
                         } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
@@ -182,8 +174,7 @@ namespace ProtobufParser
 
                             else
                             {
-                                List<object> temp = new List<object> { protoDictionary[tagAndType[0].ToString()], handledBlock };
-                                protoDictionary[tagAndType[0].ToString()] = temp;
+                                protoDictionary[tagAndType[0].ToString()] = new List<object> { protoDictionary[tagAndType[0].ToString()], handledBlock };
                             }
                         }
                         else
@@ -287,8 +278,6 @@ namespace ProtobufParser
         {
             try
             {
-                Object returnVal;
-                byte[] returnvalue;
                 if (passedBytes.Length > 8 && (Encoding.ASCII.GetString(passedBytes, 0, 8) == "bplist00"||Encoding.ASCII.GetString(passedBytes, 0, 8) == "<?xml ve"))
                 {
                     Assembly assembly = Assembly.LoadFrom("BPListParser.dll");
@@ -296,16 +285,13 @@ namespace ProtobufParser
                     object instance = Activator.CreateInstance(type);
                     type.GetMethod("ParseBPList").Invoke(instance, new object[] { passedBytes, null, true, showAlternates });
 
-                    Dictionary<object, object> temp;
-                    temp = (Dictionary<object, object>)type.GetMethod("ReturnEntireDictionary").Invoke(instance, new object[] { });
+                    Dictionary<object, object> temp = (Dictionary<object, object>)type.GetMethod("ReturnEntireDictionary").Invoke(instance, new object[] { });
 
                     temp.Add("BPList", true);
 
-                    returnVal = temp;
-                    return returnVal;
+                    return temp;
                 }
 
-                returnvalue = null;
                 Dictionary<string, object> fieldDictionary = new Dictionary<string, object>();
 
                 int currentPosition = 0;
@@ -326,8 +312,7 @@ namespace ProtobufParser
                     int objectType = GetObjectSize(tagAndType[1]);
                     if (objectType == -98 && currentPosition == passedBytes.Length)
                     {
-                        returnVal = fieldDictionary;
-                        return returnVal;
+                        return fieldDictionary;
                     }
 
                     if (AreAllCharactersViewable(passedBytes))
@@ -340,21 +325,15 @@ namespace ProtobufParser
                                 case -1:
                                     break;
                                 default:
-                                    if (objectType > passedBytes.Length)
-                                        objectType = -2;
-                                    else
-                                        objectType = -2;
+                                    objectType = -2;
                                     break;
                             }
                     }
-
-                    tempGlobal++;
 
                     switch (objectType)
                     {
                         //Uint64
                         case -1:
-                            objectType = 0;
                             List<int> valueBytes = new List<int>();
 
                             do
@@ -365,7 +344,6 @@ namespace ProtobufParser
                                 }
 
                                 valueBytes.Add(passedBytes[currentPosition]);
-                                objectType++;
                                 currentPosition += 1;
                             } while (Convert.ToString(passedBytes[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
@@ -421,8 +399,7 @@ namespace ProtobufParser
 
                                 else
                                 {
-                                    List<object> temp = new List<object> { fieldDictionary[tagAndType[0].ToString()], handledBlock };
-                                    fieldDictionary[tagAndType[0].ToString()] = temp;
+                                    fieldDictionary[tagAndType[0].ToString()] = new List<object> { fieldDictionary[tagAndType[0].ToString()], handledBlock };
                                 }
                             }
                             else
@@ -479,9 +456,7 @@ namespace ProtobufParser
                         case -3:
                         case -90:
                         default:
-                            returnvalue = passedBytes;
-                            returnVal = returnvalue;
-                            return returnVal;
+                            return passedBytes;
                     }
 
                     if (currentPosition >= passedBytes.Length)
@@ -501,13 +476,12 @@ namespace ProtobufParser
                             sortedDictionary.Add(entry.Key, fieldDictionary[entry.Key]);
                         }
 
-                        returnVal = sortedDictionary;
-                        return returnVal;
+                        return sortedDictionary;
                     }
                 }
             }
 
-            catch (Exception e)
+            catch
             {
             }
             return passedBytes;
@@ -526,8 +500,7 @@ namespace ProtobufParser
 
         private bool AreAllCharactersViewable(byte[] passedBytes)
         {
-            int i = 0;
-            for (int count = i; count < passedBytes.Length; count++)
+            for (int count = 0; count < passedBytes.Length; count++)
             {
                 if (passedBytes[count] < 32 || passedBytes[count] > 127)
                 {
