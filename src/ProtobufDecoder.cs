@@ -61,7 +61,7 @@ namespace ProtobufParser
                         currentNode = ((List<object>)currentNode)[int.Parse(key)];
                     else if (currentNode.GetType() == typeof(Dictionary<string, object>))
                     {
-                        //Look at last node; if alternate must be looked at, then must be looked at
+                        //A key naming an alternate is looked up only as the last key of the path
                         if (key.Contains("(alternate)"))
                         {
                             if (counter == splitTargetKey.Count() && ((Dictionary<string, object>)currentNode).ContainsKey(key))
